@@ -18,9 +18,43 @@ namespace WalkingSkeleton.Map
         public double Y { get; }
     }
 
+    /// <summary>Immutable latitude/longitude pair in degrees.</summary>
+    public readonly struct GeoCoordinate
+    {
+        public GeoCoordinate(double latitude, double longitude)
+        {
+            Latitude = latitude;
+            Longitude = longitude;
+        }
+
+        public double Latitude { get; }
+        public double Longitude { get; }
+    }
+
+    /// <summary>Immutable tile address in the zoom/x/y pyramid.</summary>
+    public readonly struct MapTileId
+    {
+        public MapTileId(int zoom, int x, int y)
+        {
+            Zoom = zoom;
+            X = x;
+            Y = y;
+        }
+
+        public int Zoom { get; }
+        public int X { get; }
+        public int Y { get; }
+    }
+
     /// <summary>POD tile request owned by the low-level downloader.</summary>
     public readonly struct MapTileRequest
     {
+        public MapTileRequest(string url, string userAgent)
+        {
+            Url = url;
+            UserAgent = userAgent;
+        }
+
         public string Url { get; }
         public string UserAgent { get; }
     }
@@ -28,6 +62,12 @@ namespace WalkingSkeleton.Map
     /// <summary>POD visible provider credit.</summary>
     public readonly struct MapAttribution
     {
+        public MapAttribution(string label, string url)
+        {
+            Label = label;
+            Url = url;
+        }
+
         public string Label { get; }
         public string Url { get; }
     }
