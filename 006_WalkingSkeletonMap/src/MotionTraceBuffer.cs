@@ -3,20 +3,6 @@ using System;
 namespace WalkingSkeleton.Map
 {
     /// <summary>
-    /// One motion trace sample. Value type only; no UnityEngine types.
-    /// localMs is the client clock, serverTimeMs the sample's server time and
-    /// posServerMs the server position time.
-    /// </summary>
-    public struct MotionTraceSample
-    {
-        public long localMs;
-        public long serverTimeMs;
-        public double latitude;
-        public double longitude;
-        public long posServerMs;
-    }
-
-    /// <summary>
     /// Fixed-capacity trace recorder covering a 30 s window of up to 8192
     /// samples. The sample array is allocated once and reused; all access is
     /// serialized by a lock.
