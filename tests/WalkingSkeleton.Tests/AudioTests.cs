@@ -28,7 +28,8 @@ namespace WalkingSkeleton.Tests
             Assert.Equal(ContinentMap.RegionAt(89.5, 10.0), ContinentMap.RegionAt(90.0, 10.0));
             Assert.Equal(ContinentMap.RegionAt(89.5, 10.0), ContinentMap.RegionAt(135.0, 10.0));
             Assert.Equal("europe", ContinentMap.RegionAt(48.8566, 2.3522 + 360.0));
-            Assert.Equal(ContinentMap.RegionAt(-33.9, 151.2), ContinentMap.RegionAt(-33.9, 151.2 - 360.0));
+            // The cell south of (-38.5, 18.5) is ocean, so a wrap into the previous row would show.
+            Assert.Equal("africa", ContinentMap.RegionAt(-38.5, 18.5 - 360.0));
             Assert.Equal(ContinentMap.RegionAt(10.0, -180.0), ContinentMap.RegionAt(10.0, 180.0));
         }
 
