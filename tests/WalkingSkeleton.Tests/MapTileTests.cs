@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using WalkingSkeleton.Map;
 using Xunit;
@@ -183,20 +184,20 @@ namespace WalkingSkeleton.Tests
         }
 
         [Fact]
-        public void ASecondInstanceReadsTheLedgerAndMeasuresWhenItIsBad()
+        public async Task ASecondInstanceReadsTheLedgerAndMeasuresWhenItIsBad()
         {
             var first = Cache();
             first.Store(Tile, Bytes(10), _now.AddHours(1), "", "");
             var measured = false;
             var second = new TileDiskCache(_root, "test", 1000000, () => _now, () => measured = true);
-            second.Ready.Wait();
+            await second.Ready;
             Assert.False(measured);
             Assert.Equal(first.CurrentBytes, second.CurrentBytes);
 
             var ledger = Directory.GetFiles(_root, "size.ledger", SearchOption.AllDirectories).Single();
             File.WriteAllText(ledger, "-4");
             var third = new TileDiskCache(_root, "test", 1000000, () => _now, () => measured = true);
-            third.Ready.Wait();
+            await third.Ready;
             Assert.True(measured);
             Assert.Equal(first.CurrentBytes, third.CurrentBytes);
             Assert.Equal(first.CurrentBytes.ToString(), File.ReadAllText(ledger));
