@@ -53,8 +53,7 @@ namespace WalkingSkeleton.Tests
             Assert.Equal(raster.Attributions.Select(a => a.Url), expanded.Select(a => a.Url));
             Assert.Equal("", MapCreditPresentation.CompactLabel(Array.Empty<MapAttribution>()));
 
-            var configuration = new MapRendererConfiguration(raster, 1);
-            Assert.Same(raster, configuration.TileSource);
+            Assert.Equal(1, new MapRendererConfiguration(raster, 1).DiskCacheLimitBytes);
             Assert.Throws<ArgumentOutOfRangeException>(() => new MapRendererConfiguration(raster, 0));
             Assert.Throws<ArgumentNullException>(() => new MapRendererConfiguration(null, 10));
         }
