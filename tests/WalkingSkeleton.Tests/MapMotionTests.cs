@@ -8,8 +8,6 @@ namespace WalkingSkeleton.Tests
     {
         // Degrees of latitude for a distance north, on MotionBuffer's flat 111320 m per degree.
         public static double North(double meters) => meters / 111320.0;
-
-        public static double MetersTo(double lat, double lon, double toLat, double toLon) => GeoWalkMath.Meters(lat, lon, toLat, toLon);
     }
 
     public class MotionBufferTests
@@ -101,7 +99,7 @@ namespace WalkingSkeleton.Tests
             Assert.Equal(0.0, lat);
             Assert.True(predictor.TrySample(2000, false, 0.0, out lat, out lon));
             Assert.True(predictor.IsPredicting);
-            Assert.Equal(2.0, Geo.MetersTo(0, 0, lat, lon), 6);
+            Assert.Equal(2.0, GeoWalkMath.Meters(0, 0, lat, lon), 6);
             Assert.True(lat > 0);
             Assert.False(new RemoteMotionPredictor(new MotionBuffer()).TrySample(0, false, 0, out _, out _));
         }
@@ -197,11 +195,11 @@ namespace WalkingSkeleton.Tests
             self.OnMoveSent(5, 0);
             Assert.Equal(SelfMotionReconciler.SendRequestKind.None, self.PendingSend(1).Kind);
             var (lat, lon) = self.Step(1.0, 2.0, 1.0);
-            Assert.Equal(2.0, Geo.MetersTo(0, 0, lat, lon), 6);
+            Assert.Equal(2.0, GeoWalkMath.Meters(0, 0, lat, lon), 6);
             self.OnAck(5, "accepted", 1.0);
             self.OnSelfSnapshot(Geo.North(1.5), 0, true, 5, true, Target, 0);
             (lat, _) = self.Step(1.0, 2.0, 5.0);
-            Assert.Equal(4.0, Geo.MetersTo(0, 0, lat, 0), 6);
+            Assert.Equal(4.0, GeoWalkMath.Meters(0, 0, lat, 0), 6);
             Assert.True(self.IsWalkingRender);
             (lat, _) = self.Step(5.0, 2.0, 10.0);
             Assert.Equal(Target, lat);
@@ -227,7 +225,7 @@ namespace WalkingSkeleton.Tests
             rejected.OnAck(5, "not_standing", 1.0);
             Assert.False(rejected.IsWalkingRender);
             var (lat, _) = rejected.Step(0.15, 2.0, 1.15);
-            Assert.Equal(1.0, Geo.MetersTo(0, 0, lat, 0), 6);
+            Assert.Equal(1.0, GeoWalkMath.Meters(0, 0, lat, 0), 6);
 
             var cooled = Walking();
             var now = 0.0;
@@ -293,7 +291,7 @@ namespace WalkingSkeleton.Tests
             Assert.True(mirror.IsFollowing);
             Assert.Equal(Geo.North(20), lat, 12);
             (lat, lon, _) = mirror.Step(1.0, 0, 0, 0, 0, false);
-            Assert.Equal(15.0, Geo.MetersTo(0, 0, lat, lon), 1);
+            Assert.Equal(15.0, GeoWalkMath.Meters(0, 0, lat, lon), 1);
         }
 
         [Fact]
