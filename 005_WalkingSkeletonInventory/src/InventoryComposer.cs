@@ -273,6 +273,7 @@ namespace WalkingSkeleton.Inventory
                 EquipSlot = equipSlot ?? "",
                 EquippedInSlot = gear.EquippedSlot ?? "",
                 Actions = actions,
+                EnhancementStep = gear.EnhancementStep,
                 EnhanceCostWood = gear.NextEnhanceCostWood,
                 EnhanceChancePercent = gear.NextEnhanceChancePercent,
                 EnhanceCurrency = string.IsNullOrEmpty(gear.NextEnhanceCurrency) ? "wood" : gear.NextEnhanceCurrency,

@@ -32,6 +32,7 @@ namespace WalkingSkeleton.Tests
                 Stacks = { new StackInput { DefinitionId = "wood", Quantity = 12, TotalWeightGrams = 1200,
                     Facts = new ItemFacts { Category = "material", DisplayName = "Wood" } } },
             };
+            input.Items[1].EnhancementStep = 2;
             var view = InventoryComposer.Compose(input, null);
 
             Assert.Equal(WeightState.Near, view.Weight.State);
@@ -42,6 +43,7 @@ namespace WalkingSkeleton.Tests
             Assert.Equal(new[] { "Weapons", "Consumables", "Materials" }, view.Sections.Select(s => s.Title));
             var sword = view.Sections[0].Entries[0];
             Assert.Equal(EntryActions.Equip | EntryActions.Drop | EntryActions.Bury | EntryActions.HotbarAdd, sword.Actions);
+            Assert.Equal(2, sword.EnhancementStep);
             var potion = view.Sections[1].Entries[0];
             Assert.Equal(EntryActions.Use | EntryActions.Drop | EntryActions.Bury | EntryActions.HotbarRemove, potion.Actions);
             var wood = view.Sections[2].Entries[0];
