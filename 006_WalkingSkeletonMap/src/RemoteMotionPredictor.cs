@@ -54,7 +54,7 @@ namespace WalkingSkeleton.Map
         private readonly MotionBuffer _track;
 
         /// <summary>
-        /// The walking target's LIVE position resolver, normally a <see cref="RemoteTargetPredictor"/>.
+        /// The walking target's LIVE position resolver, normally a <see cref="RemoteTargetFrame"/>.
         /// While this is set and <see cref="IsTrackingTarget"/> is true, the predicted "walking to destination"
         /// endpoint follows the target's current smoothed marker, shifted by how far that marker moved since it
         /// was latched.
