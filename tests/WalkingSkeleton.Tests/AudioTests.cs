@@ -12,6 +12,10 @@ namespace WalkingSkeleton.Tests
         {
             Assert.Equal("europe", ContinentMap.RegionAt(48.8566, 2.3522));
             Assert.Equal("antarctica", ContinentMap.RegionAt(-90.0, 0.0));
+            Assert.Equal("north_america", ContinentMap.RegionAt(39.0, -98.0));
+            Assert.Equal("south_america", ContinentMap.RegionAt(-15.0, -55.0));
+            Assert.Equal("asia", ContinentMap.RegionAt(45.0, 90.0));
+            Assert.Equal("oceania", ContinentMap.RegionAt(-25.0, 135.0));
         }
 
         [Fact]
@@ -203,6 +207,8 @@ namespace WalkingSkeleton.Tests
             Assert.False(MusicPlaylists.IsKnown("World"));
             Assert.False(MusicPlaylists.IsKnown(null));
             Assert.True(MusicPlaylists.IsRegion("ocean"));
+            Assert.True(MusicPlaylists.IsRegion("europe"));
+            Assert.False(MusicPlaylists.IsRegion("Europe"));
             Assert.False(MusicPlaylists.IsRegion("login"));
             Assert.False(MusicPlaylists.IsRegion(""));
         }
