@@ -77,6 +77,8 @@ namespace WalkingSkeleton.Tests
             Assert.Equal(TerritoryField.Clear, pixels[15]);
             TerritoryField.DeriveTriplet(colors[2], out var fill2, out _, out _);
             Assert.Equal(fill2, pixels[6]);
+            TerritoryField.DeriveTriplet(colors[3], out _, out var border3, out _);
+            Assert.Equal(border3, pixels[14]);
         }
     }
 
