@@ -71,6 +71,11 @@ namespace WalkingSkeleton.Tests
             Assert.Equal(Geo.North(10), lat, 12);
             buffer.TrySampleCoast(5000, out var capped, out _);
             Assert.Equal(lat, capped, 12);
+            var fast = new MotionBuffer();
+            fast.Add(0, 0.0, 0.0, 1000);
+            fast.Add(500, Geo.North(100), 0.0, 1000);
+            fast.TrySampleCoast(1500, out lat, out _);
+            Assert.Equal(Geo.North(130), lat, 12);
 
             Assert.Equal(300.0, MotionBuffer.TeleportThresholdMeters(100, 0, 2));
             Assert.Equal(500.0, MotionBuffer.TeleportThresholdMeters(500, 0, 2));
@@ -101,7 +106,25 @@ namespace WalkingSkeleton.Tests
             Assert.True(predictor.IsPredicting);
             Assert.Equal(2.0, GeoWalkMath.Meters(0, 0, lat, lon), 6);
             Assert.True(lat > 0);
+            // Four seconds ahead eases down to 2.75 s of walking.
+            predictor.TrySample(5000, false, 0.0, out lat, out lon);
+            Assert.Equal(5.5, GeoWalkMath.Meters(0, 0, lat, lon), 6);
             Assert.False(new RemoteMotionPredictor(new MotionBuffer()).TrySample(0, false, 0, out _, out _));
+        }
+
+        [Fact]
+        public void AMovingTargetWalkOvershootsTheDestinationForAtMostOneAndAHalfSeconds()
+        {
+            var predictor = new RemoteMotionPredictor(Track());
+            predictor.OnSnapshot(1000, 0.0, 0.0, true, true, Geo.North(2), 0.0, 2.0, 100, true);
+            var toDestination = GeoWalkMath.Meters(0, 0, Geo.North(2), 0);
+            // The destination is reached in about 1 s; the rest of the look-ahead walks on past it.
+            predictor.TrySample(2500, false, 0.0, out var lat, out var lon);
+            Assert.Equal(3.0, GeoWalkMath.Meters(0, 0, lat, lon), 6);
+            Assert.Equal(0.0, lon);
+            // 2.75 eased seconds leave 1.75 s past the destination, capped at 1.5 s, so 3 m beyond it.
+            predictor.TrySample(4000, false, 0.0, out lat, out lon);
+            Assert.Equal(toDestination + 3.0, GeoWalkMath.Meters(0, 0, lat, lon), 6);
         }
 
         [Fact]
@@ -207,6 +230,17 @@ namespace WalkingSkeleton.Tests
             self.OnSelfSnapshot(Target, 0, true, 5, false, 0, 0);
             Assert.Equal(SelfMotionReconciler.SendRequestKind.None, self.PendingSend(20).Kind);
             Assert.Equal(0, self.RunawayCorrections);
+        }
+
+        [Fact]
+        public void ARenderErrorBeyondFortyMetersSnapsToTruth()
+        {
+            var self = new SelfMotionReconciler();
+            self.OnSelfSnapshot(0, 0, true, 0, false, 0, 0);
+            self.OnSelfSnapshot(Geo.North(41), 0, true, 0, false, 0, 0);
+            var (lat, _) = self.Step(0.0, 2.0, 0.0);
+            Assert.Equal(Geo.North(41), lat);
+            Assert.Equal(1, self.RunawayCorrections);
         }
 
         [Fact]
