@@ -12,6 +12,15 @@ namespace WalkingSkeleton.Tests
 
     public class MotionBufferTests
     {
+        // A buffer holding one segment from the origin at 0 ms to a point the given meters north.
+        static MotionBuffer Segment(long newestMs, double meters)
+        {
+            var buffer = new MotionBuffer();
+            buffer.Add(0, 0.0, 0.0, 1000);
+            buffer.Add(newestMs, Geo.North(meters), 0.0, 1000);
+            return buffer;
+        }
+
         [Fact]
         public void InterpolatesHoldsAndKeepsTimeOrder()
         {
@@ -38,23 +47,17 @@ namespace WalkingSkeleton.Tests
         [Fact]
         public void LeadIsBoundedByTimeAndDistance()
         {
-            var buffer = new MotionBuffer();
-            buffer.Add(0, 0.0, 0.0, 1000);
-            buffer.Add(500, Geo.North(4), 0.0, 1000);
+            var buffer = Segment(500, 4);
             buffer.TrySampleLead(500, 400, out var lat, out _);
             Assert.Equal(Geo.North(6), lat, 12);
             buffer.TrySampleLead(1000, 100, out lat, out _);
             Assert.Equal(Geo.North(6), lat, 12);
 
-            var fast = new MotionBuffer();
-            fast.Add(0, 0.0, 0.0, 1000);
-            fast.Add(500, Geo.North(100), 0.0, 1000);
+            var fast = Segment(500, 100);
             fast.TrySampleLead(500, 250, out lat, out _);
             Assert.Equal(Geo.North(120), lat, 12);
 
-            var stale = new MotionBuffer();
-            stale.Add(0, 0.0, 0.0, 1000);
-            stale.Add(1500, Geo.North(4), 0.0, 1000);
+            var stale = Segment(1500, 4);
             stale.TrySampleLead(1500, 250, out lat, out _);
             Assert.Equal(Geo.North(4), lat, 12);
         }
@@ -62,18 +65,14 @@ namespace WalkingSkeleton.Tests
         [Fact]
         public void CoastEasesOutAndTeleportThresholdScalesWithPace()
         {
-            var buffer = new MotionBuffer();
-            buffer.Add(0, 0.0, 0.0, 1000);
-            buffer.Add(500, Geo.North(4), 0.0, 1000);
+            var buffer = Segment(500, 4);
             buffer.TrySampleCoast(750, out var lat, out _);
             Assert.Equal(Geo.North(6), lat, 12);
             buffer.TrySampleCoast(1500, out lat, out _);
             Assert.Equal(Geo.North(10), lat, 12);
             buffer.TrySampleCoast(5000, out var capped, out _);
             Assert.Equal(lat, capped, 12);
-            var fast = new MotionBuffer();
-            fast.Add(0, 0.0, 0.0, 1000);
-            fast.Add(500, Geo.North(100), 0.0, 1000);
+            var fast = Segment(500, 100);
             fast.TrySampleCoast(1500, out lat, out _);
             Assert.Equal(Geo.North(130), lat, 12);
 
