@@ -105,6 +105,9 @@ namespace WalkingSkeleton.Tests
             Assert.True(predictor.IsPredicting);
             Assert.Equal(2.0, GeoWalkMath.Meters(0, 0, lat, lon), 6);
             Assert.True(lat > 0);
+            // 2.75 s ahead is halfway through the ease: 2.5 + 0.5 * (0.5 - 0.5 * 0.5 / 2) = 2.6875 s.
+            predictor.TrySample(3750, false, 0.0, out lat, out lon);
+            Assert.Equal(5.375, GeoWalkMath.Meters(0, 0, lat, lon), 6);
             // Four seconds ahead eases down to 2.75 s of walking.
             predictor.TrySample(5000, false, 0.0, out lat, out lon);
             Assert.Equal(5.5, GeoWalkMath.Meters(0, 0, lat, lon), 6);
