@@ -79,6 +79,10 @@ namespace WalkingSkeleton.Tests
             Assert.Equal(fill2, pixels[6]);
             TerritoryField.DeriveTriplet(colors[3], out _, out var border3, out _);
             Assert.Equal(border3, pixels[14]);
+
+            // A lone cell of another side's owner meets only the grid edge, and still draws its border.
+            TerritoryField.Paint(new byte[] { 3 }, mine, colors, 1, pixels);
+            Assert.Equal(border3, pixels[0]);
         }
     }
 
