@@ -229,7 +229,7 @@ namespace WalkingSkeleton.Inventory
                 if (input.OwnsShovel) actions |= EntryActions.Bury;
             }
             if (!string.IsNullOrEmpty(facts?.ConsumableEffect)) actions |= EntryActions.Use;
-            if (gear.SourceRef.StartsWith("map:", StringComparison.Ordinal)) actions |= EntryActions.ViewMap;
+            if (gear.SourceRef?.StartsWith("map:", StringComparison.Ordinal) == true) actions |= EntryActions.ViewMap;
             actions |= HotbarFlags(input, equipSlot, facts?.ConsumableEffect, gear.DefinitionId, gear.ItemInstanceId);
             if (input.GuideAvailable) actions |= EntryActions.Explain;
             // Currency items offer nothing at all, overriding every flag set above, Explain

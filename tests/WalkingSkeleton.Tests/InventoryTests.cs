@@ -33,6 +33,7 @@ namespace WalkingSkeleton.Tests
                     Facts = new ItemFacts { Category = "material", DisplayName = "Wood" } } },
             };
             input.Items[1].EnhancementStep = 2;
+            input.Items[1].SourceRef = null;
             var view = InventoryComposer.Compose(input, null);
 
             Assert.Equal(WeightState.Near, view.Weight.State);
