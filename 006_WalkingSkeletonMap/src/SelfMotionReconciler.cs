@@ -175,7 +175,8 @@ namespace WalkingSkeleton.Map
                     }
                     break;
                 case "replayed":
-                    // Already processed by the server: nothing changes here.
+                    // Already processed by the server: the ack is in, so the ack clock stops.
+                    _awaitingAck = false;
                     break;
                 default:
                     // Rejection reasons (stale_tile_claim, tile_claim_rejected, not_standing, already_at_destination,
