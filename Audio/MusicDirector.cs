@@ -88,10 +88,10 @@ namespace WalkingSkeleton.Audio
                 _context = context; RebuildQueue();
                 // Stop is sent only when something was playing, so repeated silent ticks return
                 // None.
-                if (context == Context.Silent) { _playing = null; return wasSilent ? MusicCommand.None : new MusicCommand(MusicCommandKind.Stop, null, 2.5f); }
+                if (context == Context.Silent) { _playing = null; return wasSilent ? MusicCommand.None : new MusicCommand(MusicCommandKind.Stop, null, MusicTiming.CrossfadeSeconds); }
                 var first = NextReady(ready);
-                if (first == null) { _playing = null; return wasSilent ? MusicCommand.None : new MusicCommand(MusicCommandKind.Stop, null, 2.5f); }
-                return Start(first, 2.5f);
+                if (first == null) { _playing = null; return wasSilent ? MusicCommand.None : new MusicCommand(MusicCommandKind.Stop, null, MusicTiming.CrossfadeSeconds); }
+                return Start(first, MusicTiming.CrossfadeSeconds);
             }
             if (_context == Context.Silent) return MusicCommand.None;
             if (_queuedLibraryVersion != _libraryVersion) RebuildQueue();
@@ -102,7 +102,7 @@ namespace WalkingSkeleton.Audio
                     var remaining = inputs.CurrentRemainingSeconds;
                     // Preloading starts only in the last 10 seconds of a non-looping track;
                     // unknown, NaN or negative remaining times do nothing.
-                    if (_looping || !remaining.HasValue || double.IsNaN(remaining.Value) || remaining.Value < 0 || remaining.Value > 10) return MusicCommand.None;
+                    if (_looping || !remaining.HasValue || double.IsNaN(remaining.Value) || remaining.Value < 0 || remaining.Value > MusicTiming.PreloadSeconds) return MusicCommand.None;
                     if (_upcoming == null)
                     {
                         _upcoming = NextReady(ready);
@@ -110,13 +110,13 @@ namespace WalkingSkeleton.Audio
                     }
                     // The crossfade starts at 2.5 s left, matching the fade length, and only once
                     // the preloaded track reports prepared.
-                    if (remaining.Value <= 2.5 && (inputs.IsPrepared?.Invoke(_upcoming.Hash) ?? false)) return Start(_upcoming, 2.5f);
+                    if (remaining.Value <= MusicTiming.CrossfadeSeconds && (inputs.IsPrepared?.Invoke(_upcoming.Hash) ?? false)) return Start(_upcoming, MusicTiming.CrossfadeSeconds);
                     return MusicCommand.None;
                 }
                 _playing = null;
             }
             var next = _upcoming ?? NextReady(ready);
-            return next == null ? MusicCommand.None : Start(next, 2.5f);
+            return next == null ? MusicCommand.None : Start(next, MusicTiming.CrossfadeSeconds);
         }
 
         bool AnyReady(string playlist, Func<string, bool> isReady)
@@ -133,7 +133,7 @@ namespace WalkingSkeleton.Audio
                 case MusicScene.World:
                     // Boss music holds for 8 seconds after the boss was last seen, and only if
                     // some boss track is ready.
-                    if (now - _bossSeenAt <= 8.0 && AnyReady("cinderroc", isReady)) return Context.Boss;
+                    if (now - _bossSeenAt <= MusicTiming.BossReleaseSeconds && AnyReady("cinderroc", isReady)) return Context.Boss;
                     return string.IsNullOrEmpty(_region) ? Context.Silent : Context.Region;
                 default: return Context.Silent;
             }
@@ -148,7 +148,7 @@ namespace WalkingSkeleton.Audio
             region = MusicPlaylists.IsRegion(region) ? region : "ocean";
             if (string.IsNullOrEmpty(_region)) { _region = region; _candidateRegion = region; _candidateSince = now; return; }
             if (!string.Equals(region, _candidateRegion, StringComparison.Ordinal)) { _candidateRegion = region; _candidateSince = now; }
-            if (!string.Equals(_candidateRegion, _region, StringComparison.Ordinal) && now - _candidateSince >= 3.0)
+            if (!string.Equals(_candidateRegion, _region, StringComparison.Ordinal) && now - _candidateSince >= MusicTiming.RegionSettleSeconds)
                 _region = _candidateRegion;
         }
         MusicCommand Start(MusicTrack track, float fadeSeconds)
