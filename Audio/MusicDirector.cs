@@ -156,9 +156,8 @@ namespace WalkingSkeleton.Audio
             _playing = track; _lastPlayed = track; _upcoming = null;
             // A lone login or boss track loops instead of restarting, which also suppresses
             // preloading.
-            var looping = _context == Context.Login && TracksIn("login").Count == 1 || _context == Context.Boss && TracksIn("cinderroc").Count == 1;
-            _looping = looping;
-            return new MusicCommand(MusicCommandKind.Play, track, fadeSeconds, looping);
+            _looping = _context == Context.Login && TracksIn("login").Count == 1 || _context == Context.Boss && TracksIn("cinderroc").Count == 1;
+            return new MusicCommand(MusicCommandKind.Play, track, fadeSeconds, _looping);
         }
         void RebuildQueue()
         {
