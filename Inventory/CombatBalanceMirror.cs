@@ -137,8 +137,8 @@ namespace WalkingSkeleton.Inventory
             // A single-point curve, or a flat final step in W, extrapolates flat at the last
             // value.
             double slope = last.W > prev.W ? (last.V - prev.V) / (last.W - prev.W) : 0.0;
-            double out_ = last.V + (slope * (weightGrams - last.W));
-            return Math.Min(out_, ArmorMovePenaltyCapPercent);
+            double extrapolated = last.V + (slope * (weightGrams - last.W));
+            return Math.Min(extrapolated, ArmorMovePenaltyCapPercent);
         }
     }
 }

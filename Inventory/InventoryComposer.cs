@@ -88,13 +88,13 @@ namespace WalkingSkeleton.Inventory
             {
                 var members = groupBuckets[groupKey];
                 // Per-instance rows keep the instance id; a loose group takes its group key as id.
-                string groupIds = groupKey.StartsWith("equipped|", StringComparison.Ordinal)
+                string groupId = groupKey.StartsWith("equipped|", StringComparison.Ordinal)
                     || groupKey.StartsWith("gear|", StringComparison.Ordinal)
                     ? null : "g:" + groupKey;
                 // The first member stands in for the whole group: its actions, instance id and
                 // affix lines are used for every member. This relies on folded members sharing
                 // definition and tier.
-                Bucket(buckets, ComposeGear(members[0], input, members.Count, groupIds));
+                Bucket(buckets, ComposeGear(members[0], input, members.Count, groupId));
             }
             foreach (var stack in input.Stacks ?? new List<StackInput>()) { Bucket(buckets, ComposeStack(stack, input)); ++total; }
             view.TotalEntries = total;
@@ -201,7 +201,6 @@ namespace WalkingSkeleton.Inventory
         private static (InventoryCategory, InventoryEntry) ComposeGear(GearInput gear, InventoryInput input,
             int count = 1, string groupId = null)
         {
-            bool vest = input.VestTrained, combat = input.InCombat;
             var facts = gear.Facts;
             var category = MapCategory(facts?.Category);
             bool equipped = !string.IsNullOrEmpty(gear.EquippedSlot);
@@ -241,13 +240,13 @@ namespace WalkingSkeleton.Inventory
             string actionNote = "";
             // Only strips the buttons when there was one to strip, so the lock note never appears
             // on rows without equip actions.
-            if (combat && IsBodyArmorSlot(equipSlot) && (actions & (EntryActions.Equip | EntryActions.Unequip)) != 0)
+            if (input.InCombat && IsBodyArmorSlot(equipSlot) && (actions & (EntryActions.Equip | EntryActions.Unequip)) != 0)
             {
                 actions &= ~(EntryActions.Equip | EntryActions.Unequip);
                 actionNote = ArmorLockedNote;
             }
             // A slot is either body armor or jewelry, never both, so at most one note is set.
-            if (combat && IsJewelrySlot(equipSlot) && (actions & (EntryActions.Equip | EntryActions.Unequip)) != 0)
+            if (input.InCombat && IsJewelrySlot(equipSlot) && (actions & (EntryActions.Equip | EntryActions.Unequip)) != 0)
             {
                 actions &= ~(EntryActions.Equip | EntryActions.Unequip);
                 actionNote = JewelryLockedNote;
@@ -279,7 +278,7 @@ namespace WalkingSkeleton.Inventory
                 EnhanceCurrency = string.IsNullOrEmpty(gear.NextEnhanceCurrency) ? "wood" : gear.NextEnhanceCurrency,
                 NeedsDropConfirm = RarityRank(rarity) >= 2 || equipped,
                 DetailLines = (gear.AffixLines != null && gear.AffixLines.Length > 0)
-                    ? new List<string>(gear.AffixLines) : ComposeDetailLines(facts, gear.EnhancementStep, vest),
+                    ? new List<string>(gear.AffixLines) : ComposeDetailLines(facts, gear.EnhancementStep, input.VestTrained),
                 ActionNote = actionNote,
                 Charges = gear.Charges,
             });
@@ -295,7 +294,6 @@ namespace WalkingSkeleton.Inventory
 
         private static (InventoryCategory, InventoryEntry) ComposeStack(StackInput stack, InventoryInput input)
         {
-            bool vest = input.VestTrained;
             var facts = stack.Facts;
             var category = MapCategory(facts?.Category);
             string rarity = string.IsNullOrEmpty(facts?.Rarity) ? "common" : facts.Rarity;
@@ -349,7 +347,7 @@ namespace WalkingSkeleton.Inventory
                 EnhanceChancePercent = stack.NextEnhanceChancePercent,
                 EnhanceCurrency = string.IsNullOrEmpty(stack.NextEnhanceCurrency) ? "crowns" : stack.NextEnhanceCurrency,
                 NeedsDropConfirm = RarityRank(rarity) >= 2,
-                DetailLines = ComposeDetailLines(facts, stack.EnhancementStep, vest),
+                DetailLines = ComposeDetailLines(facts, stack.EnhancementStep, input.VestTrained),
             });
         }
 
@@ -476,7 +474,7 @@ namespace WalkingSkeleton.Inventory
                 {
                     // An untrained vest shows 2 less defense, floored at 0: armor 5 reads "5 (3
                     // untrained)".
-                    double untrained = Math.Max(0, facts.Armor - 2.0);
+                    double untrained = Math.Max(0, facts.Armor + CombatBalanceMirror.VestUntrainedDefenseAdjust);
                     lines.Add("Defense: " + N(facts.Armor) + " (" + N(untrained) + " untrained)");
                 }
                 else
