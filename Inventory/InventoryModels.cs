@@ -143,8 +143,8 @@ namespace WalkingSkeleton.Inventory
         public string[] AffixLines;              // pre-composed by the server; null = derive from Facts
         public long Charges = -1L;               // key charges (-1 = not a key)
         /// <summary>
-        /// Must be non-null; the composer calls StartsWith on it. The "map:" prefix adds ViewMap,
-        /// and a city key with a non-empty SourceRef keeps a row per source.
+        /// Null reads as no source. The "map:" prefix adds ViewMap, and a city key with a
+        /// non-empty SourceRef keeps a row per source.
         /// </summary>
         public string SourceRef = "";            // "map:{kind}:{x}:{y}" on survey-minted maps
     }
