@@ -216,9 +216,9 @@ namespace WalkingSkeleton.Map
             double bearing = bearingDegrees * Math.PI / 180.0;
             // Flat approximation at 111320 m per degree; for example, ring 10 m at bearing 0 adds
             // about 0.0000898 degrees of latitude.
-            double lat = ownerLat + ringMeters * Math.Cos(bearing) / 111320.0;
+            double lat = ownerLat + ringMeters * Math.Cos(bearing) / GeoWalkMath.MetersPerDegree;
             // The cosine is floored at 0.1 so longitude steps stay finite near the poles.
-            double lon = ownerLon + ringMeters * Math.Sin(bearing) / (111320.0 * Math.Max(0.1, Math.Cos(ownerLat * Math.PI / 180.0)));
+            double lon = ownerLon + ringMeters * Math.Sin(bearing) / (GeoWalkMath.MetersPerDegree * Math.Max(0.1, Math.Cos(ownerLat * Math.PI / 180.0)));
             return (lat, lon);
         }
 

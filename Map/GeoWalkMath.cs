@@ -10,7 +10,7 @@ namespace WalkingSkeleton.Map
     public static class GeoWalkMath
     {
         private const double EarthRadiusMeters = 6371008.8;
-        private const double MetersPerDegree = 111320.0;
+        internal const double MetersPerDegree = 111320.0;
 
         public static double Meters(double latA, double lonA, double latB, double lonB)
         {

@@ -127,7 +127,7 @@ namespace WalkingSkeleton.Map
                     continue;
                 }
                 int b = Index(i + 1);
-                double t = (renderServerTimeMs - _timesMs[a]) / (double)(_timesMs[b] - _timesMs[a]);
+                double t = (renderServerTimeMs - _timesMs[a]) / (_timesMs[b] - _timesMs[a]);
                 latitude = _latitudes[a] + (_latitudes[b] - _latitudes[a]) * t;
                 longitude = _longitudes[a] + (_longitudes[b] - _longitudes[a]) * t;
                 return true;
@@ -304,18 +304,17 @@ namespace WalkingSkeleton.Map
             }
 
             double coastElapsedMs = Math.Min(renderServerTimeMs - _timesMs[newest], CoastMaxMs);
-            double easeMs = CoastEaseMs;
             double easedElapsedMs;
             // Linear until 500 ms, then quadratic ease-out; at the 1000 ms cap the eased time is
             // 500+250 = 750 ms, so motion stops smoothly.
-            if (coastElapsedMs <= easeMs)
+            if (coastElapsedMs <= CoastEaseMs)
             {
                 easedElapsedMs = coastElapsedMs;
             }
             else
             {
-                double remainder = (coastElapsedMs - easeMs) / CoastEaseMs;
-                easedElapsedMs = easeMs + CoastEaseMs * (remainder - remainder * remainder / 2.0);
+                double remainder = (coastElapsedMs - CoastEaseMs) / CoastEaseMs;
+                easedElapsedMs = CoastEaseMs + CoastEaseMs * (remainder - remainder * remainder / 2.0);
             }
 
             // For example, a 500 ms, 4 m segment at the 1000 ms cap gives a ratio of 1.5 and 6 m,
@@ -342,8 +341,8 @@ namespace WalkingSkeleton.Map
             // The longitude scale is taken at the mean latitude; this is a flat approximation for
             // short spans.
             double meanLat = (latA + latB) * 0.5 * Math.PI / 180.0;
-            double dLat = (latB - latA) * 111320.0;
-            double dLon = (lonB - lonA) * 111320.0 * Math.Cos(meanLat);
+            double dLat = (latB - latA) * GeoWalkMath.MetersPerDegree;
+            double dLon = (lonB - lonA) * GeoWalkMath.MetersPerDegree * Math.Cos(meanLat);
             return Math.Sqrt(dLat * dLat + dLon * dLon);
         }
     }
