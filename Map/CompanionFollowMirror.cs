@@ -3,7 +3,7 @@ using System;
 namespace WalkingSkeleton.Map
 {
     /// <summary>
-    /// Drawn-side companion follow controller (Pillar 4). The server keeps
+    /// Drawn-side companion follow controller. The server keeps
     /// truth; this only decides what gets drawn. Each snapshot captures the
     /// owner-relative stream rel = truthBeing − truthOwner; while following,
     /// the sim point walks toward the ring slot around the predicted self and

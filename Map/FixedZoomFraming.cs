@@ -4,7 +4,7 @@ using UnityEngine;
 namespace WalkingSkeleton.Map
 {
     /// <summary>
-    /// Pillar 6 framing: a fixed horizontal ground span on every map with a
+    /// Framing: a fixed horizontal ground span on every map with a
     /// tall phone crop. Pure math (plus Mathf.Clamp); the viewport owns the
     /// desktop/phone layout decision.
     /// </summary>

@@ -1,7 +1,7 @@
 namespace WalkingSkeleton.Map
 {
     /// <summary>
-    /// Pillar 1 visibility-window hysteresis (Spec Risks): a being leaving the
+    /// Visibility-window hysteresis: a being leaving the
     /// fog bubble is held visible for ExitMarginMeters of extra world before
     /// its marker hides, so noisy edge walks don't flicker.
     /// </summary>

@@ -3,7 +3,7 @@ using System;
 namespace WalkingSkeleton.Map
 {
     /// <summary>
-    /// Smooth-companion drawn-motion math (Pillar 4): all of it lives drawn-side.
+    /// Smooth-companion drawn-motion math: all of it lives drawn-side.
     /// Pure and Unity-free. Distance is Earth-surface geodesic (haversine);
     /// local offsets use a flat east/north approximation around the anchor.
     /// </summary>
@@ -54,7 +54,7 @@ namespace WalkingSkeleton.Map
             return false;
         }
 
-        /// <summary>Flat east/north meters from→to around the anchor (in-cell delta, pillar 5a math).</summary>
+        /// <summary>Flat east/north meters from→to around the anchor (in-cell delta).</summary>
         public static void LocalOffsetMeters(
             double fromLat, double fromLon, double toLat, double toLon,
             out double east, out double north)

@@ -4,7 +4,7 @@ namespace WalkingSkeleton.Map
 {
     /// <summary>
     /// POD settings for a renderer instance. Providing concrete POCO/MonoBehaviour
-    /// inputs is the room script's job; the contract stays small for freeze.
+    /// inputs is the room script's job; the contract stays small.
     /// </summary>
     public sealed class MapRendererConfiguration
     {

@@ -3,7 +3,7 @@ using System;
 namespace WalkingSkeleton.Map
 {
     /// <summary>
-    /// Pillar 5a drawn-marker pacing (Spec Risks: "a received owner position
+    /// Drawn-marker pacing ("a received owner position
     /// glides the marker toward it — motion data absorbs the 500 ms tick"):
     /// converts the drawn gap into world-units/second for
     /// PlayerMarker.GlideToward. Unity-free.

@@ -22,7 +22,7 @@ namespace WalkingSkeleton.Map
         private int _start;
         private int _count;
 
-        // Bounded airborne feed-forward (Pillars 5 / 6 — drawn motion only).
+        // Bounded airborne feed-forward (drawn motion only).
         public const double MaxLeadMs = 250.0;
         public const double MaxLeadMeters = 20.0;
         public const double MaxLeadSegmentAgeMs = 1000.0;

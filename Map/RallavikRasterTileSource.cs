@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace WalkingSkeleton.Map
 {
     /// <summary>
-    /// MAP-03 client provider bound to the reviewed MAP-02 raster generation.
+    /// Client provider bound to the reviewed raster generation.
     /// Style and generation are code constants, not a user-selectable provider.
     /// </summary>
     public sealed class RallavikRasterTileSource : ITileSource

@@ -3,10 +3,9 @@ using System;
 namespace WalkingSkeleton.Map
 {
     /// <summary>
-    /// Remote entity motion predictor (plan
-    /// .prd/games/the-north-walking-skeleton/specs/remote-motion-predictor-extrapolation-plan.md, Section 3).
+    /// Remote entity motion predictor.
     /// Stateless current-target walking at publish-boundary "now", plus a decaying self-correction offset so a wrong
-    /// guess bends into truth instead of snapping (sections 3.6-3.7). Pure logic, no UnityEngine.
+    /// guess bends into truth instead of snapping. Pure logic, no UnityEngine.
     ///
     /// <para><b>Per snapshot</b> (<see cref="OnSnapshot"/>): latch that sample's broadcast fields and mark the
     /// pre-snap output for folding into the decaying offset.</para>
@@ -16,7 +15,6 @@ namespace WalkingSkeleton.Map
     /// </summary>
     public sealed class RemoteMotionPredictor
     {
-        // Plan section 3.6.
         public const double OffsetDecayHalfLifeSeconds = 0.15;
         /// <summary>
         /// An offset larger than this is dropped rather than decayed, and it also marks a
@@ -28,7 +26,6 @@ namespace WalkingSkeleton.Map
         /// sub-centimetre size.
         /// </summary>
         public const double OffsetEpsilonMeters = 0.02;
-        // Plan section 3.7 constants.
         public const double DestinationEpsilonDegrees = 1e-9;
         /// <summary>
         /// Declared but not read by the shown code; the look-ahead is bounded by the eased ramp
@@ -61,7 +58,7 @@ namespace WalkingSkeleton.Map
         /// </summary>
         public ITargetPositionSource TargetSource { get; set; }
 
-        // Staleness (plan section 3.4): per-publish broadcast fields, snapped once per snapshot.
+        // Staleness: per-publish broadcast fields, snapped once per snapshot.
         private bool _hasIntent;
         private bool _hasDestination;
         private double _destLat;
@@ -73,7 +70,7 @@ namespace WalkingSkeleton.Map
         private double _targetDrawnLat;
         private double _targetDrawnLon;
 
-        /// <summary>Server time and truth coordinates this epoch's path starts from (plan LED table).</summary>
+        /// <summary>Server time and truth coordinates this epoch's path starts from.</summary>
         private long _anchorMs;
 
         private double _anchorLat;
@@ -100,7 +97,7 @@ namespace WalkingSkeleton.Map
         private double _offsetLat;
         private double _offsetLon;
 
-        // Test seams / outcomes (plan Section 9.1-9.2).
+        // Test seams / outcomes.
         public bool HasIntent => _hasIntent;
         public bool HasDestination => _hasIntent && _hasDestination;
         public double SpeedMps => _speedMps;
@@ -156,7 +153,7 @@ namespace WalkingSkeleton.Map
             bool tracksMovingTarget = false,
             string targetEntityId = null)
         {
-            // Plan-frozen stale rule: older than the current anchor is ignored outright.
+            // Stale rule: older than the current anchor is ignored outright.
             if (serverMs < _anchorMs)
             {
                 // Equal server times fall through, so a repeated publish re-latches the same
@@ -210,14 +207,14 @@ namespace WalkingSkeleton.Map
                 return;
             }
 
-            // Plan section 3.6 ordering: "fold the pre-snap output into offset, then set B". The fold itself runs
+            // Ordering: fold the pre-snap output into the offset, then draw the new path. The fold itself runs
             // in TrySample against the epoch (_lastSampleMs, _lastTarget) that produced _lastDrawnLat/Lon.
             _foldPending = _hasDrawn;
         }
 
         /// <summary>
-        /// Draw position at <paramref name="renderServerMs" />, optionally led by <see cref="LeadMs"/> (plan
-        /// Section 3.5/3.7). Unity-agnostic timing seam: the caller owns the pacer, clock, and frame delta.
+        /// Draw position at <paramref name="renderServerMs" />, optionally led by <see cref="LeadMs"/>.
+        /// Unity-agnostic timing seam: the caller owns the pacer, clock, and frame delta.
         /// </summary>
         public bool TrySample(double renderServerMs, bool applyLead, double deltaSeconds, out double latitude, out double longitude) =>
             TrySampleCore(
@@ -251,7 +248,7 @@ namespace WalkingSkeleton.Map
             var rawTime = renderServerMs + leadMs;
             var target = ReadTarget();
 
-            // Source-switch fold and seam-crossing hard-snap (plan Section 3.6/3.7): the target became
+            // Source-switch fold and seam-crossing hard-snap: the target became
             // available or unavailable, OR the live target moved more than the hard-snap distance (>40m) since
             // the last frame; both reduce to "fold the last drawn frame into the offset". Only meaningful once
             // something has been drawn.
@@ -370,7 +367,7 @@ namespace WalkingSkeleton.Map
         }
 
         /// <summary>
-        /// The universal blind-window path (plan Section 3.7 LED): the path position at <paramref name="t" />,
+        /// The universal blind-window path: the path position at <paramref name="t" />,
         /// with the lead's displacement from the position at <c>t - leadMs</c> capped at
         /// <paramref name="extraLeadMeters" /> when both are finite and positive.
         /// </summary>
@@ -480,7 +477,7 @@ namespace WalkingSkeleton.Map
                 _tracksMovingTarget)
             {
 
-                // Plan "walk while following target until aligned": distance and time to the destination
+                // Walk while following the target until aligned: distance and time to the destination
                 // are measured against the newest snapshot, and the remaining projection window (at most
                 // MovingTargetOvershootSeconds) is walked PAST it along the established approach heading.
                 var distanceToDestinationAtNewest =
@@ -556,7 +553,7 @@ namespace WalkingSkeleton.Map
             // but the drawn point jumps to the path.
             if (offset > HardSnapOffsetMeters)
             {
-                // Policy leaf: a jump above the snap budget teleports instead of decaying.
+                // A jump above the snap budget teleports instead of decaying.
                 RunawayCorrections++;
                 _offsetLat = 0.0;
                 _offsetLon = 0.0;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace WalkingSkeleton.Map
 {
     /// <summary>
-    /// Per-render-frame target-position cache (pillar 5): the presentation
+    /// Per-render-frame target-position cache: the presentation
     /// render loop captures each drawn being/player marker's geo position once
     /// per drawn-position pass (BeginCapture → Add for every drawn marker →
     /// Seal), and readers query that same frame. An Add after Seal throws —

@@ -3,9 +3,8 @@ using System;
 namespace WalkingSkeleton.Map
 {
     /// <summary>
-    /// H1.15S player self-trip render simulation and reconciliation core (plan
-    /// <c>.prd/games/the-north-walking-skeleton/specs/h1-s-playback-raycast-reconciliation-plan.md</c>,
-    /// amended for H1.15T Section 15). Pure state, no UnityEngine, no route network, no native surface.
+    /// Player self-trip render simulation and reconciliation core. Pure state, no UnityEngine, no route
+    /// network, no native surface.
     ///
     /// <para>Instant tap response is separate from confirmed reporting. A tap starts a local simulated walk to the
     /// clicked destination, latches it optimistically, then requests the move; the authoritative server stays truth.
@@ -17,9 +16,9 @@ namespace WalkingSkeleton.Map
     /// </summary>
     public sealed class SelfMotionReconciler
     {
-        // Plan Section 11 seam: locally owned offset decay timing.
+        // Locally owned offset decay timing.
         public const double OffsetDecayHalfLifeSeconds = 0.15;
-        // Policy leaf: H1.15S mobile-safe budget.
+        // Mobile-safe budget.
         public const double HardSnapOffsetMeters = 40.0;
         /// <summary>
         /// Truth within this distance of the predicted endpoint counts as arrived when the server
@@ -64,10 +63,10 @@ namespace WalkingSkeleton.Map
         /// </summary>
         public bool IsActive => _active;
 
-        /// <summary>True while the simulated endpoint has an active movement target (raycast anchor eligibility, plan Section 8.2).</summary>
+        /// <summary>True while the simulated endpoint has an active movement target (raycast anchor eligibility).</summary>
         public bool IsWalkingRender => _hasSimTarget;
 
-        /// <summary>Guard-leaf count (offset beyond the correction budget, hard snap).</summary>
+        /// <summary>Hard-snap count (offset beyond the correction budget).</summary>
         public int RunawayCorrections { get; private set; }
 
         // Send-throttle cooldown in seconds; app settings may override it.
@@ -110,7 +109,7 @@ namespace WalkingSkeleton.Map
             _simTargetLon = lon;
         }
 
-        /// <summary>Owner reports the send succeeded: remember the seq and start the ack clock (plan Section 4).</summary>
+        /// <summary>Owner reports the send succeeded: remember the seq and start the ack clock.</summary>
         public void OnMoveSent(long seq, double now)
         {
             _pendingSeq = seq;
@@ -130,7 +129,7 @@ namespace WalkingSkeleton.Map
         }
 
         /// <summary>
-        /// Server acked the move seq (plan Section 4 ack table). <paramref name="highestProcessedInput" /> is the
+        /// Server acked the move seq. <paramref name="highestProcessedInput" /> is the
         /// echo envelope's <c>highest_processed_input_unique_id</c>, <c>outcome</c>
         /// is the allowlisted reason string ("accepted"/"cooldown"/"replayed"/anything else).
         /// </summary>
@@ -352,7 +351,7 @@ namespace WalkingSkeleton.Map
             // The timeout runs on frame time; without Step calls no retry or blend happens.
             if (_hasPrediction && _awaitingAck && now - _sentAt > AckTimeoutSeconds)
             {
-                // No ack by the timeout, eligible for resend while retries remain (plan Section 5), else blend.
+                // No ack by the timeout, eligible for resend while retries remain, else blend.
                 _awaitingAck = false;
                 _retries++;
                 if (_retries > MaxRetries)
@@ -372,8 +371,8 @@ namespace WalkingSkeleton.Map
         }
 
         /// <summary>
-        /// The next move send request, or <see cref="SendRequestKind.None"/> when none is needed this frame
-        /// (plan Section 4 send table): only while active, a send is wanted, a prediction exists and the
+        /// The next move send request, or <see cref="SendRequestKind.None"/> when none is needed this frame:
+        /// only while active, a send is wanted, a prediction exists and the
         /// cooldown has elapsed.
         /// </summary>
         public SendRequest PendingSend(double now)
@@ -435,7 +434,7 @@ namespace WalkingSkeleton.Map
             // Beyond the budget the offset is dropped, so the render jumps to the simulated point.
             if (Math.Abs(RenderErrorMeters()) > HardSnapOffsetMeters)
             {
-                // Guard leaf (plan Section 9.2): beyond the hard-snap distance the offset layer never runs,
+                // Beyond the hard-snap distance the offset layer never runs,
                 // state snaps to truth.
                 RunawayCorrections++;
                 _offsetLat = 0.0;
@@ -449,7 +448,7 @@ namespace WalkingSkeleton.Map
         private static bool TargetsMatch(double aLat, double aLon, double bLat, double bLon) =>
             Math.Abs(aLat - bLat) <= TargetEpsilonDegrees && Math.Abs(aLon - bLon) <= TargetEpsilonDegrees;
 
-        /// <summary>One requested send: its kind and target lat/lon (plan Section 4).</summary>
+        /// <summary>One requested send: its kind and target lat/lon.</summary>
         public readonly struct SendRequest
         {
             public SendRequest(SendRequestKind kind, double lat, double lon)

@@ -3,13 +3,13 @@ using System;
 namespace WalkingSkeleton.Map
 {
     /// <summary>
-    /// A scalar adaptive snapshot playback clock (plan Section 3.7.3/3.7.4): each remote entity plays out at its
+    /// A scalar adaptive snapshot playback clock: each remote entity plays out at its
     /// own measured snapshot interval instead of a fixed global publish rate.
     ///
     /// <para><see cref="OnSnapshot(long)" /> feeds the snapshot's <c>server_now_unix_ms</c>; the owner passes its
     /// per-frame <c>deltaSeconds</c> to <see cref="Advance(double)" />, which returns the entity's current draw time.</para>
     ///
-    /// <para><b>Delay (plan 3.7.3):</b> <c>delay = clamp(1.25 * interval_ms + jitter_margin_ms, 280, 600)</c> where
+    /// <para><b>Delay:</b> <c>delay = clamp(1.25 * interval_ms + jitter_margin_ms, 280, 600)</c> where
     /// <c>interval_ms</c> is an EMA (alpha 1/8) of the measured gap between server ticks (gaps above 2000 ms are
     /// ignored), <c>jitter_margin_ms = 80</c>.</para>
     ///
@@ -19,7 +19,7 @@ namespace WalkingSkeleton.Map
     /// </summary>
     public sealed class SnapshotPlayback
     {
-        // Plan section 3.7.3 starting constants plus the adaptive playback-rate controller's constants.
+        // Starting constants plus the adaptive playback-rate controller's constants.
         public const double MinDelayMs = 280.0;
         public const double MaxDelayMs = 600.0;
         public const double DelayIntervalMultiplier = 1.25;
@@ -30,7 +30,7 @@ namespace WalkingSkeleton.Map
         public const double MaxFrameDeltaSeconds = 0.1;
         public const double MaxPlaybackRate = 1.5;
         public const double MinPlaybackRate = 0.9;
-        /// <summary>Plan stall detection: no new server tick for this long means the entity is stalled.</summary>
+        /// <summary>Stall detection: no new server tick for this long means the entity is stalled.</summary>
         public const double StallMs = 500.0;
         /// <summary>
         /// Hard-snap cap: an error beyond this is a genuine timebase desync or teleport-class jump,
@@ -61,7 +61,7 @@ namespace WalkingSkeleton.Map
         /// <summary>Newest snapshot boundary in the entity's server clock.</summary>
         public long NewestServerMs => _newestServerMs;
 
-        /// <summary>The playback delay behind the newest tick (plan 3.7.3 formula).</summary>
+        /// <summary>The playback delay behind the newest tick.</summary>
         public double DelayMs
         {
             get
@@ -170,7 +170,7 @@ namespace WalkingSkeleton.Map
         }
 
         /// <summary>
-        /// Drop all sync state (plan Section 7, zone crossing).
+        /// Drop all sync state (zone crossing).
         /// </summary>
         public void Reset()
         {

@@ -3,18 +3,17 @@ using UnityEngine;
 namespace WalkingSkeleton.Map
 {
     /// <summary>
-    /// Pure-logic contract for the server-seeded district region field (plan
-    /// .prd/games/the-north-walking-skeleton/specs/goose-mcm-map-adoption-plan.md, Section 5).
+    /// Pure-logic contract for the server-seeded district region field.
     ///
     /// <para>Each owned pixel is painted as fill, border or seam from its owner's color. A pixel next to an
     /// unowned or other-side pixel (or the grid edge) gets the border-lifted stroke; a pixel next to a different
-    /// same-side claimant gets the recessive seam stroke (D47).</para>
+    /// same-side claimant gets the recessive seam stroke.</para>
     /// </summary>
     public static class TerritoryField
     {
-        /// <summary>PNG alpha, tuned floor (a plan policy leaf, D47 allows tuned premultiplied-alpha output floors).</summary>
+        /// <summary>PNG alpha, a tuned premultiplied-alpha output floor.</summary>
         private const byte FillAlpha = 34;
-        /// <summary>PNG alpha of the border stroke, unscaled by pulse intensity (decided, D47).</summary>
+        /// <summary>PNG alpha of the border stroke, unscaled by pulse intensity.</summary>
         private const byte BorderAlpha = 180;
         /// <summary>
         /// Interior claimant-to-claimant adjacency: half of <see cref="BorderAlpha"/>, recessive but still
@@ -32,7 +31,7 @@ namespace WalkingSkeleton.Map
         public static readonly Color32 MineFallbackBase = new Color32(64, 128, 255, 255);
         public static readonly Color32 OtherFallbackBase = new Color32(217, 51, 64, 255);
 
-        /// <summary>Static terrain-city ink (plan Section 5.11), distinct from either claimant fallback color.</summary>
+        /// <summary>Static terrain-city ink, distinct from either claimant fallback color.</summary>
         public static readonly Color32 CityBase = new Color32(154, 160, 166, 255);
 
         /// <summary>
@@ -55,7 +54,7 @@ namespace WalkingSkeleton.Map
 
         /// <summary>
         /// Paints the RGBA output color for every pixel of a row-major <paramref name="resolution" />-square owner
-        /// grid (row <c>y * resolution + x</c>, plan Section 5.3), inspecting each pixel's 4-neighbours for
+        /// grid (row <c>y * resolution + x</c>), inspecting each pixel's 4-neighbours for
         /// a different owner. The per-slot color tables are reused across calls to avoid per-bake allocation.
         /// </summary>
         public static void Paint(byte[] owners, bool[] ownerIsMine, Color32[] ownerColors, int resolution, Color32[] pixels)
@@ -82,7 +81,7 @@ namespace WalkingSkeleton.Map
 
                     var ownerIsOurs = ownerIsMine[owner];
 
-                    // 4-connectivity exposed edge (plan Section 5.4): stop scanning once a boundary is found.
+                    // 4-connectivity exposed edge: stop scanning once a boundary is found.
                     var exposedBoundary = false;
                     var interiorSeam = false;
                     for (var direction = 0; direction < 4 && !exposedBoundary; direction++)
@@ -104,7 +103,7 @@ namespace WalkingSkeleton.Map
                         }
                         else if (neighbour != 0 && neighbour != owner && owner < neighbour)
                         {
-                            // Same-side claimant-to-claimant adjacency seen from the lower slot (decided, D47):
+                            // Same-side claimant-to-claimant adjacency seen from the lower slot:
                             // the seam is drawn once per such pair.
                             interiorSeam = true;
                         }
