@@ -133,7 +133,7 @@ namespace WalkingSkeleton.Audio
                 case MusicScene.World:
                     // Boss music holds for 8 seconds after the boss was last seen, and only if
                     // some boss track is ready.
-                    if (now - _bossSeenAt <= MusicTiming.BossReleaseSeconds && AnyReady("cinderroc", isReady)) return Context.Boss;
+                    if (now - _bossSeenAt <= MusicTiming.BossReleaseSeconds && AnyReady(MusicPlaylists.Cinderroc, isReady)) return Context.Boss;
                     return string.IsNullOrEmpty(_region) ? Context.Silent : Context.Region;
                 default: return Context.Silent;
             }
@@ -156,7 +156,7 @@ namespace WalkingSkeleton.Audio
             _playing = track; _lastPlayed = track; _upcoming = null;
             // A lone login or boss track loops instead of restarting, which also suppresses
             // preloading.
-            _looping = _context == Context.Login && TracksIn("login").Count == 1 || _context == Context.Boss && TracksIn("cinderroc").Count == 1;
+            _looping = _context == Context.Login && TracksIn(MusicPlaylists.Login).Count == 1 || _context == Context.Boss && TracksIn(MusicPlaylists.Cinderroc).Count == 1;
             return new MusicCommand(MusicCommandKind.Play, track, fadeSeconds, _looping);
         }
         void RebuildQueue()
@@ -164,13 +164,13 @@ namespace WalkingSkeleton.Audio
             _queue.Clear(); _upcoming = null; _queuedLibraryVersion = _libraryVersion; _queuedRegion = _region;
             switch (_context)
             {
-                case Context.Login: AddShuffled(TracksIn("login")); break;
-                case Context.Boss: AddShuffled(TracksIn("cinderroc")); break;
+                case Context.Login: AddShuffled(TracksIn(MusicPlaylists.Login)); break;
+                case Context.Boss: AddShuffled(TracksIn(MusicPlaylists.Cinderroc)); break;
                 case Context.Region:
                     // Region context falls back to the world playlist when the region has no
                     // tracks.
                     _stage = TracksIn(_region).Count > 0 ? Stage.Region : Stage.World;
-                    AddShuffled(_stage == Stage.Region ? TracksIn(_region) : TracksIn("world")); break;
+                    AddShuffled(_stage == Stage.Region ? TracksIn(_region) : TracksIn(MusicPlaylists.World)); break;
             }
         }
         MusicTrack NextReady(Func<string, bool> isReady)
@@ -192,14 +192,14 @@ namespace WalkingSkeleton.Audio
             _queue.Clear(); _queuedLibraryVersion = _libraryVersion;
             switch (_context)
             {
-                case Context.Login: AddShuffled(TracksIn("login")); break;
-                case Context.Boss: AddShuffled(TracksIn("cinderroc")); break;
+                case Context.Login: AddShuffled(TracksIn(MusicPlaylists.Login)); break;
+                case Context.Boss: AddShuffled(TracksIn(MusicPlaylists.Cinderroc)); break;
                 case Context.Region:
                     var region = TracksIn(_region);
                     // A region playlist alternates with a pass through world tracks; if world is
                     // empty the region queue repeats.
-                    if (_stage == Stage.Region) { _stage = Stage.World; AddShuffled(TracksIn("world")); if (_queue.Count == 0) { _stage = Stage.Region; AddShuffled(region); } }
-                    else { _stage = region.Count > 0 ? Stage.Region : Stage.World; AddShuffled(_stage == Stage.Region ? region : TracksIn("world")); }
+                    if (_stage == Stage.Region) { _stage = Stage.World; AddShuffled(TracksIn(MusicPlaylists.World)); if (_queue.Count == 0) { _stage = Stage.Region; AddShuffled(region); } }
+                    else { _stage = region.Count > 0 ? Stage.Region : Stage.World; AddShuffled(_stage == Stage.Region ? region : TracksIn(MusicPlaylists.World)); }
                     break;
                 default: return false;
             }

@@ -27,12 +27,12 @@ namespace WalkingSkeleton.Audio
                 if (track == null || string.IsNullOrEmpty(track.Hash) || already(track.Hash) || !pending.Add(track.Hash)) continue;
                 remaining.Add(track);
             }
-            Take(remaining, planned, track => track.Playlist == "login");
+            Take(remaining, planned, track => track.Playlist == MusicPlaylists.Login);
             // With no current region this step is skipped and region tracks fall into the final
             // catch-all pass.
             if (!string.IsNullOrEmpty(currentRegion)) Take(remaining, planned, track => track.Playlist == currentRegion);
-            Take(remaining, planned, track => track.Playlist == "world");
-            Take(remaining, planned, track => track.Playlist == "cinderroc");
+            Take(remaining, planned, track => track.Playlist == MusicPlaylists.World);
+            Take(remaining, planned, track => track.Playlist == MusicPlaylists.Cinderroc);
             Take(remaining, planned, _ => true);
             return planned;
         }
